@@ -54,6 +54,8 @@ namespace Jalridex.Classes.Integrations
             if (!_isEnabled) return;
 
             _client.Deinitialize();
+            // A deinitialized client cannot connect again, so the next enable works on a new one.
+            _client = new DiscordRpcClient(_client.ApplicationID) { Logger = _client.Logger };
             _isEnabled = false;
         }
 
